@@ -779,10 +779,10 @@ namespace Monster_Commander
                         if (mon.getAiType() == "standard")
                         {
                             List<Tile> starting_tiles = new List<Tile>();
-                            Attack attack = mon.attacks[0];
-                            if (attack.is_usable())
+                            Attack auto_attack = mon.attacks[0];
+                            if (auto_attack.is_usable())
                             {
-                                starting_tiles = attack.find_targets(null);
+                                starting_tiles = auto_attack.find_targets(null);
                             }
 
                             Tile main_move = null;

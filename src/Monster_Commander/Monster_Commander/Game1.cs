@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Windows.Forms;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
@@ -213,12 +212,9 @@ namespace Monster_Commander
             ToolTipTimer = 0;
 
             // Get screen dimensions
-            var test = System.Windows.Forms.Screen.AllScreens[0];
-            screen_width = test.Bounds.Width;
-            screen_height = test.Bounds.Height;
-
-            var form = (Form)Form.FromHandle(Window.Handle);
-            form.ControlBox = false;
+            var test = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode;
+            screen_width = test.Width;
+            screen_height = test.Height;
 
             // Default fullscreen window and scale
             ToggleFullscreen(false);
@@ -1561,7 +1557,8 @@ namespace Monster_Commander
 
         protected void ToggleFullscreen(bool fullscreen)
         {
-            var display = Screen.AllScreens[0];
+            var mode = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode;
+            var display = new { Bounds = new Rectangle(0, 0, mode.Width, mode.Height) };
             int width = display.Bounds.Width;
             int height = display.Bounds.Height;
             if (!fullscreen)
