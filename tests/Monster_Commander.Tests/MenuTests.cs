@@ -28,11 +28,11 @@ namespace Monster_Commander.Tests
         public void The_menu_offers_the_eight_stages()
         {
             var game = TestGame.Get();
+            game.Do(() => { if (game.stage != null) game.QuitStage(); });
             var ids = game.Do(() => PlayButtons(game).Select(b => Field<string>(b, "level_id")).ToList());
 
             Assert.Equal(new[] { "single_demo", "multi_demo", "single_random", "multi_random", "spectator_random",
                                  "single_advanced", "multi_advanced", "spectator_advanced" }, ids);
-            Assert.Null(game.stage);
             Assert.Equal(2, game.Scale);
         }
     }

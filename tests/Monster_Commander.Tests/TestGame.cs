@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using Xunit;
@@ -77,6 +78,33 @@ namespace Monster_Commander.Tests
         public void Do(Action f)
         {
             Do(() => { f(); return 0; });
+        }
+
+        // A real click on the game's window (xdotool under the test's X display), in game coordinates
+        public void Click(int game_x, int game_y, int button = 1)
+        {
+            int scale = Do(() => Scale);
+            Xdo("mousemove " + (game_x * scale + 1) + " " + (game_y * scale + 1));
+            Xdo("mousedown " + button);
+            Xdo("mouseup " + button);
+        }
+
+        public void ClickTile(Tile tile, int button = 1)
+        {
+            var coords = GridToGameCoords(tile.x, tile.y);
+            Click(coords.Item1 + 16, coords.Item2 + 8, button);
+        }
+
+        public void ClickButton(Button button)
+        {
+            Click(Do(() => button.Draw_X) + button.data.Width / 2, Do(() => button.Draw_Y) + button.data.Height / 2);
+        }
+
+        private void Xdo(string args)
+        {
+            Process.Start("xdotool", args).WaitForExit();
+            int frame = Do(() => Frames);
+            WaitFor(() => Frames >= frame + 2);
         }
 
         // Lets the game loop run until the condition holds (checked on the game thread)
