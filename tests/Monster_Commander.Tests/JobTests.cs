@@ -192,6 +192,19 @@ namespace Monster_Commander.Tests
         }
 
         [Fact]
+        public void Leaving_a_stage_while_the_turn_banner_runs_stays_on_the_menu()
+        {
+            var stage = Play("multi_demo");
+            WaitForHuman(stage, game.Do(() => stage.players[1]));
+            game.ClickButton(Field<EndTurnButton>("end_button"));
+            game.WaitFor(() => stage.current_player == stage.players[2]);
+            game.Do(() => game.QuitStage());
+            int frame = game.Do(() => game.Frames);
+            game.WaitFor(() => game.Frames > frame + 120);
+            Assert.Null(game.Do(() => game.stage));
+        }
+
+        [Fact]
         public void The_random_stage_gives_each_overseer_four_basic_spells_and_the_computer_can_play_itself()
         {
             foreach (var level_id in new[] { "single_random", "multi_random", "spectator_random" })

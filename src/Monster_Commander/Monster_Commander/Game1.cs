@@ -1523,6 +1523,11 @@ namespace Monster_Commander
         public void QuitStage()
         {
             DeleteStageButtons();
+            // A turn banner still running must not start a turn of the stage that was left
+            foreach (Player player in stage.players)
+            {
+                updates.Remove(player.turnTransition);
+            }
             stage = null;
             for (int i = 0; i < drawn_sprites.Count; i++)
             {

@@ -318,6 +318,7 @@ namespace Monster_Commander
                 ++index;
                 if (index >= Game1.Instance.stage.players.Count)
                     index = 0;
+                currentPlayer = Game1.Instance.stage.players[index];
                 if ((object)this.Breached == (object)currentPlayer)
                     this.Breached = (Player)null;
                 if ((object)this.Scorched == (object)currentPlayer)
