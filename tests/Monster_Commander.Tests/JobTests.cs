@@ -64,14 +64,7 @@ namespace Monster_Commander.Tests
         private Tuple<Monster, Attack> Besiege(Stage stage, Monster enemy)
         {
             var pick = Pick(stage, (m, a) => a.RangeType == "standard" && a.Range == 1 && a.area == 0 && a.CalculateDamage(enemy) > 0);
-            game.Do(() =>
-            {
-                var beside = stage.board[enemy.status.tile.x - 1, enemy.status.tile.y];
-                pick.Item1.status.tile.draw_monster = null;
-                pick.Item1.move_to(beside);
-                beside.draw_monster = pick.Item1;
-                pick.Item1.SetPositionToGrid(beside.x, beside.y);
-            });
+            game.Do(() => RuleTests.Put(pick.Item1, stage.board[enemy.status.tile.x - 1, enemy.status.tile.y]));
             return pick;
         }
 

@@ -77,7 +77,7 @@ namespace Monster_Commander.Tests
         }
 
         // On the game thread: moves a monster to the tile
-        private static void Put(Monster mon, Tile tile)
+        internal static void Put(Monster mon, Tile tile)
         {
             mon.status.tile.draw_monster = null;
             mon.move_to(tile);
