@@ -195,7 +195,7 @@ namespace Monster_Commander
                         if (data.Speed[frame] != -1)
                         {
                             frame_timer += Game1.GAMESPEED;
-                            while (frame_timer >= data.Speed[frame])
+                            while (data.Speed[frame] != -1 && frame_timer >= data.Speed[frame])
                             {
                                 frame_timer -= data.Speed[frame];
                                 if (Reverse)

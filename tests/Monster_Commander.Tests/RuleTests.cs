@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 namespace Monster_Commander.Tests
@@ -576,6 +578,48 @@ namespace Monster_Commander.Tests
             }
             Assert.NotEmpty(checked_attacks);
             Assert.Empty(wrong);
+        }
+
+        [Fact]
+        public void An_animation_holds_on_a_frame_timed_minus_one()
+        {
+            var sprite = game.Do(() =>
+            {
+                var texture = new Texture2D(game.GraphicsDevice, 3, 1);
+                return new Sprite(new SpriteData(texture, 1, 1, 0, 0, 0, new[] { 1, -1, 1 }));
+            });
+            int start = game.Do(() => game.Frames);
+            game.WaitFor(() => game.Frames >= start + 5);
+            Assert.Equal(1, game.Do(() => sprite.frame));
+            game.Do(() => sprite.Delete());
+        }
+
+        [Fact]
+        public void Projectile_and_fly_accelerations_read_the_same_in_a_comma_decimal_locale()
+        {
+            var stage = Fresh();
+            var attack = game.Do(() =>
+            {
+                var stats = new Dictionary<string, string>(game.Attack_Data["majini_flame_bolt"]);
+                stats["ProjectileAccel"] = "0.5";
+                stats["MoveType"] = "fly";
+                stats["MoveAnimation"] = "majini_walk";
+                stats["FlyAccel"] = "0.25";
+                game.Attack_Data["accel_test"] = stats;
+                var culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    return new Attack(stage, Place(stage, "majini3", stage.players[1], 10, 8), "accel_test");
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                    game.Attack_Data.Remove("accel_test");
+                }
+            });
+            Assert.Equal(0.5, MenuTests.Field<double>(attack.animation, "projectile_accel"));
+            Assert.Equal(0.25, MenuTests.Field<double>(attack.animation, "fly_accel"));
         }
     }
 }

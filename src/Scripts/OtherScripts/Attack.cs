@@ -649,7 +649,7 @@ namespace Monster_Commander
                         projectileBack = Game1.Instance.Sprite_Data[attack_stats["ProjectileBack"]];
                     }
                     projectileDuration = int.Parse(attack_stats["ProjectileDuration"]);
-                    projectileAccel = double.Parse(attack_stats["ProjectileAccel"]);
+                    projectileAccel = double.Parse(attack_stats["ProjectileAccel"], System.Globalization.CultureInfo.InvariantCulture);
                     if (attack_stats["Projectile2Duration"] != "")
                     {
                         projectileDuration2 = true;
@@ -689,7 +689,7 @@ namespace Monster_Commander
                     }
                     if (attack_stats["FlyAccel"] != "")
                     {
-                        flyAccel = float.Parse(attack_stats["FlyAccel"]);
+                        flyAccel = float.Parse(attack_stats["FlyAccel"], System.Globalization.CultureInfo.InvariantCulture);
                     }
                     if (attack_stats["MoveEndAnimation"] != "")
                     {
