@@ -99,10 +99,10 @@ namespace Monster_Commander
             monster = _monster;
         }
 
-        public Attack(Stage _stage, Monster _monster, string _name, string _attack_type = "normal")
+        public Attack(Stage _stage, Monster _monster, string _id, string _attack_type = "normal")
         {
-            Dictionary<string, string> attack_stats = Game1.Instance.Attack_Data[_name];
-            id = _name;
+            Dictionary<string, string> attack_stats = Game1.Instance.Attack_Data[_id];
+            id = _id;
             name = attack_stats["Name"];
             
             monster = _monster;
@@ -459,29 +459,29 @@ namespace Monster_Commander
                 cleanse = true;
             }
 
-            bool debuff1 = false;
+            bool defense_debuff = false;
             if (Breach || PermBreach || Scorch || PermScorch)
             {
-                debuff1 = true;
+                defense_debuff = true;
             }
 
-            bool debuff2 = false;
+            bool action_debuff = false;
             if (Root || PermRoot || Slow || PermSlow || Stun || PermStun || Weak || PermWeak || Challenge || Grab)
             {
-                debuff2 = true;
+                action_debuff = true;
             }
 
             if (monster.EndAttack != null)
             {
                 if (monster.EndAttack.Root || monster.EndAttack.PermRoot || monster.EndAttack.Slow || monster.EndAttack.PermSlow || monster.EndAttack.Stun || monster.EndAttack.PermStun || monster.EndAttack.Weak || monster.EndAttack.PermWeak || monster.EndAttack.Challenge || monster.EndAttack.Grab)
                 {
-                    debuff2 = true;
+                    action_debuff = true;
                 }
             }
 
             if (damage)
             {
-                if (debuff1)
+                if (defense_debuff)
                 {
                     priority = 5;
                 }
@@ -489,7 +489,7 @@ namespace Monster_Commander
                 {
                     priority = 2;
                 }
-                else if (debuff2)
+                else if (action_debuff)
                 {
                     priority = 3;
                 }
@@ -498,7 +498,7 @@ namespace Monster_Commander
                     priority = 4;
                 }
             }
-            else if (debuff1)
+            else if (defense_debuff)
             {
                 priority = 6;
             }
@@ -638,8 +638,8 @@ namespace Monster_Commander
                 SpriteData projectileBack = null;
                 int projectileDuration = 0;
                 double projectileAccel = 0;
-                bool projectileDuration2 = false;
-                int projectileDuration2Value = 0;
+                bool projectile2 = false;
+                int projectile2Duration = 0;
                 if (attack_stats["Projectile"] != "")
                 {
                     projectile = Game1.Instance.Sprite_Data[attack_stats["Projectile"]];
@@ -652,8 +652,8 @@ namespace Monster_Commander
                     projectileAccel = double.Parse(attack_stats["ProjectileAccel"], System.Globalization.CultureInfo.InvariantCulture);
                     if (attack_stats["Projectile2Duration"] != "")
                     {
-                        projectileDuration2 = true;
-                        projectileDuration2Value = int.Parse(attack_stats["Projectile2Duration"]);
+                        projectile2 = true;
+                        projectile2Duration = int.Parse(attack_stats["Projectile2Duration"]);
                     }
                 }
 
@@ -707,7 +707,7 @@ namespace Monster_Commander
                     accumulate = true;
                 }
 
-                animation = new AnimationStandard(this, Game1.Instance.Sprite_Data[attack_stats["Animation"]], Game1.Instance.Sprite_Data[attack_stats["AnimationBack"]], int.Parse(attack_stats["KeyFrame"]), effect, effectMain, effectSpread, effectOnlyOnHit, explodeScreenshake, explodeScreenshakeLength, hitScreenshake, hitScreenshakeLength, conditionSprite, conditionSpriteBack, conditionSpriteHalt, conditionSpriteReverse, conditionSpriteEndSlow, conditionSpriteEndBolster, conditionSpriteEndBreach, conditionSpriteEndShield, conditionSpriteEndAct, projectile, projectileBack, projectileDuration, projectileAccel, projectileDuration2, projectileDuration2Value, noCooldown, moveType, moveAnimation, moveAnimation2, moveY, moveTime, flyAccel, moveEndAnimation, moveEndAnimation2, accumulate);
+                animation = new AnimationStandard(this, Game1.Instance.Sprite_Data[attack_stats["Animation"]], Game1.Instance.Sprite_Data[attack_stats["AnimationBack"]], int.Parse(attack_stats["KeyFrame"]), effect, effectMain, effectSpread, effectOnlyOnHit, explodeScreenshake, explodeScreenshakeLength, hitScreenshake, hitScreenshakeLength, conditionSprite, conditionSpriteBack, conditionSpriteHalt, conditionSpriteReverse, conditionSpriteEndSlow, conditionSpriteEndBolster, conditionSpriteEndBreach, conditionSpriteEndShield, conditionSpriteEndAct, projectile, projectileBack, projectileDuration, projectileAccel, projectile2, projectile2Duration, noCooldown, moveType, moveAnimation, moveAnimation2, moveY, moveTime, flyAccel, moveEndAnimation, moveEndAnimation2, accumulate);
             }
 
             if (Range == 0 && area == 0 && RangeType != "all" && AreaType != "all")
@@ -1216,44 +1216,43 @@ namespace Monster_Commander
                 List<Tile> previous_layer = new List<Tile>();
                 previous_layer.Add(from_tile);
 
-                int i = 1;
                 bool[] closed = {false,false,false,false};
-                int translate_x = from_tile.x;
-                int translate_y = from_tile.y;
-                for (; i <= GetRange(); i++)
+                int start_x = from_tile.x;
+                int start_y = from_tile.y;
+                for (int i = 1; i <= GetRange(); i++)
                 {
                     for (int j = 0; j < closed.Count(); j++)
                     {
                         if (!closed[j])
                         {
-                            int x = translate_x;
-                            int y = translate_y;
-                            int center_x = translate_x;
-                            int center_y = translate_y;
+                            int previous_x = start_x;
+                            int previous_y = start_y;
+                            int next_x = start_x;
+                            int next_y = start_y;
                             if (j == 0)
                             {
-                                x = translate_x + i - 1;
-                                center_x = translate_x + i;
+                                previous_x = start_x + i - 1;
+                                next_x = start_x + i;
                             }
                             if (j == 1)
                             {
-                                x = translate_x - i + 1;
-                                center_x = translate_x - i;
+                                previous_x = start_x - i + 1;
+                                next_x = start_x - i;
                             }
                             if (j == 2)
                             {
-                                y = translate_y + i - 1;
-                                center_y = translate_y + i;
+                                previous_y = start_y + i - 1;
+                                next_y = start_y + i;
                             }
                             if (j == 3)
                             {
-                                y = translate_y - i + 1;
-                                center_y = translate_y - i;
+                                previous_y = start_y - i + 1;
+                                next_y = start_y - i;
                             }
-                            if (monster.stage.is_valid(center_x, center_y))
+                            if (monster.stage.is_valid(next_x, next_y))
                             {
-                                Tile next = monster.stage.board[center_x, center_y];
-                                Tile previous = monster.stage.board[x, y];
+                                Tile next = monster.stage.board[next_x, next_y];
+                                Tile previous = monster.stage.board[previous_x, previous_y];
 
                                 if ((next.monster != null && next.monster.player.team != monster.player.team) || ignore_target_limits)
                                 {
@@ -1283,33 +1282,32 @@ namespace Monster_Commander
                 List<Tile> previous_layer = new List<Tile>();
                 previous_layer.Add(from_tile);
 
-                int i = 1;
                 bool[] closed = { false, false, false, false };
-                int translate_x = from_tile.x;
-                int translate_y = from_tile.y;
-                for (; i <= GetRange(); i++)
+                int start_x = from_tile.x;
+                int start_y = from_tile.y;
+                for (int i = 1; i <= GetRange(); i++)
                 {
                     for (int j = 0; j < closed.Count(); j++)
                     {
                         if (!closed[j])
                         {
-                            int x = translate_x;
-                            int y = translate_y;
+                            int x = start_x;
+                            int y = start_y;
                             if (j == 0)
                             {
-                                x = translate_x + i;
+                                x = start_x + i;
                             }
                             if (j == 1)
                             {
-                                x = translate_x - i;
+                                x = start_x - i;
                             }
                             if (j == 2)
                             {
-                                y = translate_y + i;
+                                y = start_y + i;
                             }
                             if (j == 3)
                             {
-                                y = translate_y - i;
+                                y = start_y - i;
                             }
                             if (monster.stage.is_valid(x, y))
                             {
@@ -1460,13 +1458,11 @@ namespace Monster_Commander
                     }
                     else
                     {
-                        int effect_area = area;
-
                         for (int x = 0; x < monster.stage.width; x++)
                         {
                             for (int y = 0; y < monster.stage.height; y++)
                             {
-                                if (monster.stage.is_valid(x, y) && (Math.Abs(x - target_tile.x) + Math.Abs(y - target_tile.y) <= effect_area))
+                                if (monster.stage.is_valid(x, y) && (Math.Abs(x - target_tile.x) + Math.Abs(y - target_tile.y) <= area))
                                 {
                                     areas.Add(monster.stage.board[x, y]);
                                 }
@@ -1536,10 +1532,10 @@ namespace Monster_Commander
         public void Execute(Tile tile, Tile from_tile)
         {
             List<Tile> targets = FindAreas(tile);
-            bool includes_challenger = monster.IncludesChallenger(targets);
+            bool force_weak = monster.ChallengedFromOutside(targets);
             foreach (Tile target in targets)
             {
-                ExecuteArea(target, from_tile, false, true, false, false, null, false, false, false, includes_challenger);
+                ExecuteArea(target, from_tile, false, true, false, false, null, false, false, false, force_weak);
             }
 
             if (RangeType == "charge")
@@ -1559,8 +1555,8 @@ namespace Monster_Commander
                 {
                     for (int y = 0; y < monster.stage.height; y++)
                     {
-                        tile = monster.stage.board[x, y];
-                        if (tile.terrain.soul_well && tile.controller == monster.player)
+                        Tile soul_tile = monster.stage.board[x, y];
+                        if (soul_tile.terrain.soul_well && soul_tile.controller == monster.player)
                         {
                             soul_value += soul_well_gain;
                         }
@@ -1667,9 +1663,7 @@ namespace Monster_Commander
                 soul_value = newSoul - oldSoul;
             }
 
-            double total = soul_value * ai_dna.soul_values[monster];
-
-            return total;
+            return soul_value * ai_dna.soul_values[monster];
         }
 
         public double ExecuteArea(Tile area, Tile from_tile, bool scoring = false, bool target_self = true, bool long_term = false, bool enemy_move = false, Player ai_planner = null, bool rate_attacks = false, bool force_shield = false, bool force_drench = false, bool force_weak = false)
@@ -2042,25 +2036,25 @@ namespace Monster_Commander
                                     if (mon.player != monster.player || mon.status.JustImmune)
                                     {
                                         effectiveDamage += ai_dna.immune_value;
-                                        double hpValue2 = ai_dna.raw_immune_value;
+                                        double immuneHpValue = ai_dna.raw_immune_value;
                                         if (mon.status.Heart < ai_dna.immune_threshold)
                                         {
                                             int baseValue = ai_dna.immune_threshold - mon.status.Heart;
-                                            hpValue2 += baseValue * ai_dna.immune_lowhp_value;
+                                            immuneHpValue += baseValue * ai_dna.immune_lowhp_value;
                                         }
                                         if (mon.player.player_type == "environment")
                                         {
-                                            hpValue2 *= ai_dna.environment_value;
+                                            immuneHpValue *= ai_dna.environment_value;
                                         }
                                         else if (mon.player.team == monster.player.team)
                                         {
-                                            hpValue2 *= -1 * ai_planner.NextTurnValue(mon, mon.status, false);
+                                            immuneHpValue *= -1 * ai_planner.NextTurnValue(mon, mon.status, false);
                                         }
                                         else
                                         {
-                                            hpValue2 *= ai_planner.NextTurnValue(mon, mon.status, false);
+                                            immuneHpValue *= ai_planner.NextTurnValue(mon, mon.status, false);
                                         }
-                                        totalValue += hpValue2;
+                                        totalValue += immuneHpValue;
                                         new_status.Immune = null;
                                         new_status.JustImmune = false;
                                     }
@@ -2332,25 +2326,25 @@ namespace Monster_Commander
                                     }
                                 }
                                 effectiveDamage -= midrange_value * ai_dna.immune_value;
-                                double hpValue2 = -1 * midrange_value * ai_dna.raw_immune_value;
+                                double immuneHpValue = -1 * midrange_value * ai_dna.raw_immune_value;
                                 if (mon.status.Heart < ai_dna.immune_threshold)
                                 {
                                     int baseValue = ai_dna.immune_threshold - mon.status.Heart;
-                                    hpValue2 -= baseValue * midrange_value * ai_dna.immune_lowhp_value;
+                                    immuneHpValue -= baseValue * midrange_value * ai_dna.immune_lowhp_value;
                                 }
                                 if (mon.player.player_type == "environment")
                                 {
-                                    hpValue2 *= ai_dna.environment_value;
+                                    immuneHpValue *= ai_dna.environment_value;
                                 }
                                 else if (mon.player.team == monster.player.team)
                                 {
-                                    hpValue2 *= -1 * ai_planner.NextTurnValue(mon, mon.status, false);
+                                    immuneHpValue *= -1 * ai_planner.NextTurnValue(mon, mon.status, false);
                                 }
                                 else
                                 {
-                                    hpValue2 *= ai_planner.NextTurnValue(mon, mon.status, false);
+                                    immuneHpValue *= ai_planner.NextTurnValue(mon, mon.status, false);
                                 }
-                                totalValue += hpValue2;
+                                totalValue += immuneHpValue;
                                 if (mon == this.monster)
                                 {
                                     ai_planner.immunized_self = true;
@@ -2427,18 +2421,15 @@ namespace Monster_Commander
                         condition_value *= ai_dna.condition;
                         totalValue += condition_value;
 
-                        if (scoring)
+                        if (effectiveDamage < 0)
                         {
-                            if (effectiveDamage < 0)
-                            {
-                                hpValue = effectiveDamage * ai_dna.hp_value * ai_dna.heal / (float)(mon.status.Heart - effectiveDamage);
-                                hpValue += effectiveDamage * ai_dna.rawDamage * ai_dna.heal;
-                            }
-                            else
-                            {
-                                hpValue = (effectiveDamage * ai_dna.hp_value / (float)mon.status.Heart);
-                                hpValue += effectiveDamage * ai_dna.rawDamage;
-                            }
+                            hpValue = effectiveDamage * ai_dna.hp_value * ai_dna.heal / (float)(mon.status.Heart - effectiveDamage);
+                            hpValue += effectiveDamage * ai_dna.rawDamage * ai_dna.heal;
+                        }
+                        else
+                        {
+                            hpValue = (effectiveDamage * ai_dna.hp_value / (float)mon.status.Heart);
+                            hpValue += effectiveDamage * ai_dna.rawDamage;
                         }
 
                         if (mon.player.player_type == "environment")

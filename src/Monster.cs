@@ -484,7 +484,7 @@ namespace Monster_Commander
         }
 
         //Checks if the monster is challenged by a monster outside the given tiles
-        public Boolean IncludesChallenger(List<Tile> areas)
+        public Boolean ChallengedFromOutside(List<Tile> areas)
         {
             Boolean check = false;
             if (FindChallenged() != null)

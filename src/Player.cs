@@ -77,9 +77,9 @@ namespace Monster_Commander
         public Boolean first_turn { get; set; }
         Boolean first_loop;
 
-        public Player(Stage board, Int32 _number, Int32 _team, Color _color, String _player_type, AiDna _dna = null)
+        public Player(Stage _stage, Int32 _number, Int32 _team, Color _color, String _player_type, AiDna _dna = null)
         {
-            stage = board;
+            stage = _stage;
             number = _number;
             team = _team;
             color = _color;
@@ -238,20 +238,20 @@ namespace Monster_Commander
             monster_target_counts = new Dictionary<Monster, Int32>();
             foreach (Player player in stage.players)
             {
-                foreach (Monster mon2 in player.monsters)
+                foreach (Monster target_mon in player.monsters)
                 {
-                    monster_target_counts[mon2] = 0;
-                    if (LongTermValue(mon2) != 0 && !mon2.notarget)
+                    monster_target_counts[target_mon] = 0;
+                    if (LongTermValue(target_mon) != 0 && !target_mon.notarget)
                     {
                         List<Tuple<Monster, Double, Attack>> tuples = new List<Tuple<Monster, Double, Attack>>();
                         foreach (Monster mon in monsters)
                         {
-                            if (!mon2.Equals(mon))
+                            if (!target_mon.Equals(mon))
                             {
                                 List<Attack> attacks = new List<Attack>(mon.attacks);
                                 if (mon.StartAttack != null)
                                 {
-                                    if (mon2.player.team == mon.player.team || !mon2.Movable)
+                                    if (target_mon.player.team == mon.player.team || !target_mon.Movable)
                                     {
                                         attacks.Add(mon.StartAttack);
                                     }
@@ -268,14 +268,14 @@ namespace Monster_Commander
                                 {
                                     if (!attack.personal && attack.RangeType != "all" && attack.AreaType != "all")
                                     {
-                                        Double res = attack.ExecuteArea(mon2.status.tile, null, true, true, true, false, this);
+                                        Double res = attack.ExecuteArea(target_mon.status.tile, null, true, true, true, false, this);
                                         res += attack.get_inherent_cost(this, true);
                                         res *= random_attack_ratings[attack];
 
                                         if (res > 0)
                                         {
-                                            Dictionary<Tile, Double> current_map = add_tile_map(mon, "monster", null, mon2, attack);
-                                            Double target_rating = new Double();
+                                            Dictionary<Tile, Double> current_map = add_tile_map(mon, "monster", null, target_mon, attack);
+                                            Double target_rating = 0;
                                             if (current_map.ContainsKey(mon.status.tile))
                                             {
                                                 Double turns_away = current_map[mon.status.tile];
@@ -298,7 +298,7 @@ namespace Monster_Commander
                                 tuples.Add(Tuple.Create<Monster, Double, Attack>(mon, attacker_highest, attacker_highest_attack));
                             }
                         }
-                        monster_target_ratings.Add(mon2, tuples);
+                        monster_target_ratings.Add(target_mon, tuples);
                     }
                 }
             }
@@ -317,7 +317,7 @@ namespace Monster_Commander
             {
                 Monster i_monster = null;
                 Double highest_rating = 0;
-                Boolean highest_type = false;
+                Boolean highest_is_tile = false;
 
                 Tile tile_move = null;
 
@@ -337,7 +337,7 @@ namespace Monster_Commander
                                 tile_move = pair.Key;
 
                                 highest_rating = tuple.Item2;
-                                highest_type = true;
+                                highest_is_tile = true;
                             }
                         }
                     }
@@ -354,14 +354,14 @@ namespace Monster_Commander
                             monster_attack = tuple.Item3;
 
                             highest_rating = tuple.Item2;
-                            highest_type = false;
+                            highest_is_tile = false;
                         }
                     }
                 }
 
                 if (highest_rating > 0)
                 {
-                    if (highest_type)
+                    if (highest_is_tile)
                     {
                         target_type[i_monster] = "tile";
                         target_tiles[i_monster] = tile_move;
@@ -706,16 +706,16 @@ namespace Monster_Commander
             best_rating = 0;
             best_priority = 0;
 
-            bool anon_monster_can_act = false;
+            bool any_monster_can_act = false;
             foreach (Monster monster in monsters)
             {
                 if (!monster.status.acted)
                 {
-                    anon_monster_can_act = true;
+                    any_monster_can_act = true;
                 }
             }
 
-            if (anon_monster_can_act)
+            if (any_monster_can_act)
             {
                 GetWinRating();
                 if (!first_loop)
@@ -849,10 +849,9 @@ namespace Monster_Commander
                                                 {
                                                     if (mon.ai_type == "standard")
                                                     {
-                                                        List<Tile> starting_tiles = new List<Tile>();
                                                         Attack auto_attack = mon.attacks[0];
 
-                                                        starting_tiles = auto_attack.find_targets(null);
+                                                        List<Tile> starting_tiles = auto_attack.find_targets(null);
 
 
 
@@ -980,42 +979,40 @@ namespace Monster_Commander
                     {
                         target_tiles = attack.FindAreas(start, move);
                     }
-                    Boolean valid_enemy_target = monster.IncludesChallenger(target_tiles);
+                    Boolean force_weak = monster.ChallengedFromOutside(target_tiles);
 
-                    Double final_result2 = 0;
+                    Double final_result = 0;
                     foreach (Tile tile in target_tiles)
                     {
-                        Double result = 0;
-                        result = attack.ExecuteArea(tile, move, true, !move_first, false, enemy_move, this, !enemy_move, false, false, valid_enemy_target);
-                        final_result2 += result;
+                        final_result += attack.ExecuteArea(tile, move, true, !move_first, false, enemy_move, this, !enemy_move, false, false, force_weak);
                     }
 
                     if (!enemy_move)
                     {
-                        final_result2 -= (random.NextDouble() * .01);
+                        final_result -= (random.NextDouble() * .01);
                     }
 
                     if (move_first && target_tiles.Contains(move))
                     {
-                        final_result2 += move_first_rating;
+                        final_result += move_first_rating;
                     }
-                    final_result2 += attack_inherent_cost;
-                    final_result2 *= random_attack_ratings[attack];
+                    final_result += attack_inherent_cost;
+                    final_result *= random_attack_ratings[attack];
 
                     if (enemy_move)
                     {
                         if (!attack.EndAttack)
                         {
-                            if (final_result2 > enemy_attack_ratings[monster])
+                            if (final_result > enemy_attack_ratings[monster])
                             {
-                                enemy_attack_ratings[monster] = final_result2;
+                                enemy_attack_ratings[monster] = final_result;
                             }
                         }
                         else
                         {
-                            if (final_result2 > enemy_endattack_ratings[monster])
+                            if (final_result > enemy_endattack_ratings[monster])
                             {
-                                enemy_endattack_ratings[monster] = final_result2;
+                                enemy_endattack_ratings[monster] = final_result;
                             }
                         }
 
@@ -1033,9 +1030,9 @@ namespace Monster_Commander
                             {
                                 if (attack.EndAttack)
                                 {
-                                    if (!tile_enemy_endattack_ratings[tile].ContainsKey(attack) || final_result2 > tile_enemy_endattack_ratings[tile][attack])
+                                    if (!tile_enemy_endattack_ratings[tile].ContainsKey(attack) || final_result > tile_enemy_endattack_ratings[tile][attack])
                                     {
-                                        tile_enemy_endattack_ratings[tile][attack] = final_result2;
+                                        tile_enemy_endattack_ratings[tile][attack] = final_result;
                                     }
                                     if (!all_enemy_targets.Contains(tile))
                                     {
@@ -1052,14 +1049,14 @@ namespace Monster_Commander
                                 }
                                 else
                                 {
-                                    if (!tile_enemy_attack_ratings[tile].ContainsKey(attack) || final_result2 > tile_enemy_attack_ratings[tile][attack].Item1)
+                                    if (!tile_enemy_attack_ratings[tile].ContainsKey(attack) || final_result > tile_enemy_attack_ratings[tile][attack].Item1)
                                     {
                                         Boolean is_current_tile = false;
                                         if (move == start_tile)
                                         {
                                             is_current_tile = true;
                                         }
-                                        tile_enemy_attack_ratings[tile][attack] = Tuple.Create<Double, Boolean>(final_result2, is_current_tile);
+                                        tile_enemy_attack_ratings[tile][attack] = Tuple.Create<Double, Boolean>(final_result, is_current_tile);
                                     }
                                     if (!all_enemy_targets.Contains(tile))
                                     {
@@ -1115,7 +1112,7 @@ namespace Monster_Commander
                                         end_move_tile = tile;
                                     }
                                 }
-                                final_result2 += post_move_bonus;
+                                final_result += post_move_bonus;
                             }
                             else
                             {
@@ -1138,34 +1135,30 @@ namespace Monster_Commander
                                         end_move_tile = tile;
                                     }
                                 }
-                                final_result2 += post_move_bonus;
+                                final_result += post_move_bonus;
                             }
                         }
                         else
                         {
                             if (attack.movement)
                             {
-                                Tile moved_tile = move;
-                                if (attack.movement)
-                                {
-                                    moved_tile = start;
-                                }
+                                Tile moved_tile = start;
 
                                 if (attack.RangeType == "charge")
                                 {
                                     moved_tile = attack.find_charge_target(start, move);
                                 }
-                                final_result2 += rate_mon_location(monster, moved_tile, tile_map, target_rating) - rate_mon_location(monster, monster.status.tile, tile_map, target_rating);
+                                final_result += rate_mon_location(monster, moved_tile, tile_map, target_rating) - rate_mon_location(monster, monster.status.tile, tile_map, target_rating);
                             }
                             else if (move_first)
                             {
-                                final_result2 += rate_mon_location(monster, move, tile_map, target_rating) - rate_mon_location(monster, monster.status.tile, tile_map, target_rating);
+                                final_result += rate_mon_location(monster, move, tile_map, target_rating) - rate_mon_location(monster, monster.status.tile, tile_map, target_rating);
                             }
                         }
 
-                        if (final_result2 > best_mon_rating)
+                        if (final_result > best_mon_rating)
                         {
-                            best_mon_rating = final_result2;
+                            best_mon_rating = final_result;
 
                             Boolean kills_enemy = false;
                             foreach (Monster killed in killed_monsters)
@@ -1221,10 +1214,10 @@ namespace Monster_Commander
             {
                 Double rating = 0;
                 List<Tile> target_tiles = monster.StartAttack.FindAreas(tile, tile, true);
-                Boolean valid_enemy_target = monster.IncludesChallenger(target_tiles);
+                Boolean force_weak = monster.ChallengedFromOutside(target_tiles);
                 foreach (Tile target_tile in target_tiles)
                 {
-                    rating += monster.StartAttack.ExecuteArea(target_tile, tile, true, false, false, false, this, true, false, false, valid_enemy_target);
+                    rating += monster.StartAttack.ExecuteArea(target_tile, tile, true, false, false, false, this, true, false, false, force_weak);
                 }
                 rating *= random_attack_ratings[monster.StartAttack];
 
@@ -1235,10 +1228,10 @@ namespace Monster_Commander
             {
                 Double rating = 0;
                 List<Tile> target_tiles = monster.EndAttack.FindAreas(tile, tile, true);
-                Boolean valid_enemy_target = monster.IncludesChallenger(target_tiles);
+                Boolean force_weak = monster.ChallengedFromOutside(target_tiles);
                 foreach (Tile target_tile in target_tiles)
                 {
-                    rating += monster.EndAttack.ExecuteArea(target_tile, tile, true, false, false, false, this, true, false, false, valid_enemy_target);
+                    rating += monster.EndAttack.ExecuteArea(target_tile, tile, true, false, false, false, this, true, false, false, force_weak);
                 }
                 rating *= random_attack_ratings[monster.EndAttack];
 
@@ -1249,16 +1242,16 @@ namespace Monster_Commander
             {
                 if (tile_map.ContainsKey(tile))
                 {
-                    Double num = tile_map[tile];
-                    total += System.Math.Max(0, target_rating * (ai_dna.monster_goal - ai_dna.monster_goal_decay * num));
+                    Double tiles_away = tile_map[tile];
+                    total += Math.Max(0, target_rating * (ai_dna.monster_goal - ai_dna.monster_goal_decay * tiles_away));
                 }
             }
             else if (target_type[monster] == "tile")
             {
                 if (tile_map.ContainsKey(tile))
                 {
-                    Double num = tile_map[tile];
-                    total += System.Math.Max(0, target_rating * (ai_dna.soul_goal - ai_dna.soul_goal_decay * num));
+                    Double tiles_away = tile_map[tile];
+                    total += Math.Max(0, target_rating * (ai_dna.soul_goal - ai_dna.soul_goal_decay * tiles_away));
                 }
             }
 
@@ -1342,13 +1335,13 @@ namespace Monster_Commander
                     {
                         if (!slowed_monsters.Contains(attacker) || rating.Value.Item2)
                         {
-                            Boolean valid_enemy_target = false;
+                            Boolean force_weak = false;
                             if (weakened_monsters.Contains(attacker) || attacker.FindChallenged() != monster)
                             {
-                                valid_enemy_target = true;
+                                force_weak = true;
                             }
 
-                            Double attack_target_rating = attack.ExecuteArea(monster.status.tile, null, true, true, false, false, this, false, shielded_self, drenched_self, valid_enemy_target);
+                            Double attack_target_rating = attack.ExecuteArea(monster.status.tile, null, true, true, false, false, this, false, shielded_self, drenched_self, force_weak);
                             attack_target_rating *= random_attack_ratings[attack];
 
                             Double current = enemy_attack_ratings[attacker];
@@ -1366,8 +1359,7 @@ namespace Monster_Commander
                 }
                 foreach (KeyValuePair<Monster, Double> pair in enemy_damage)
                 {
-                    Double val = pair.Value;
-                    total_enemy_damage += val;
+                    total_enemy_damage += pair.Value;
                 }
 
                 Dictionary<Attack, Double> endenemy_ratings = tile_enemy_endattack_ratings[tile];
@@ -1379,13 +1371,13 @@ namespace Monster_Commander
                     Monster attacker = attack.monster;
                     if (!killed_monsters.Contains(attacker))
                     {
-                        Boolean valid_enemy_target = false;
+                        Boolean force_weak = false;
                         if (weakened_monsters.Contains(attacker) || attacker.FindChallenged() != monster)
                         {
-                            valid_enemy_target = true;
+                            force_weak = true;
                         }
 
-                        Double attack_target_rating = attack.ExecuteArea(monster.status.tile, null, true, true, false, false, this, false, shielded_self, drenched_self, valid_enemy_target);
+                        Double attack_target_rating = attack.ExecuteArea(monster.status.tile, null, true, true, false, false, this, false, shielded_self, drenched_self, force_weak);
                         attack_target_rating *= random_attack_ratings[attack];
 
                         Double current = enemy_endattack_ratings[attacker];
@@ -1402,8 +1394,7 @@ namespace Monster_Commander
                 }
                 foreach (KeyValuePair<Monster, Double> pair in enemy_damage)
                 {
-                    Double val = pair.Value;
-                    total_enemy_damage += val;
+                    total_enemy_damage += pair.Value;
                 }
 
                 total_enemy_damage = Math.Min(total_enemy_damage, LongTermValue(monster) * ai_dna.hp_value - friendly_auto_rating);
@@ -1477,21 +1468,21 @@ namespace Monster_Commander
             Dictionary<Tile, Double> new_tile_maps = new Dictionary<Tile, Double>();
             foreach (Tile tile in tile_maps.Keys)
             {
-                Double num = tile_maps[tile];
+                Double tile_distance = tile_maps[tile];
                 if (target_type == "monster")
                 {
                     if (monster.ai_type != "slow" || monster.status.PermSlow)
                     {
-                        num = Math.Max(0, num - monster.move_rate);
+                        tile_distance = Math.Max(0, tile_distance - monster.move_rate);
                     }
                 }
                 if (count_tiles)
                 {
-                    new_tile_maps[tile] = num;
+                    new_tile_maps[tile] = tile_distance;
                 }
                 else
                 {
-                    Double turns = Math.Ceiling(num / (monster.move_rate + monster.action_move_rate));
+                    Double turns = Math.Ceiling(tile_distance / (monster.move_rate + monster.action_move_rate));
                     new_tile_maps[tile] = turns;
                 }
 
@@ -1735,8 +1726,7 @@ namespace Monster_Commander
                     }
                     calc_dmg = element.BaseDmg + dmg_mult * element.Dmg;
                 }
-                Double initial_value;
-                initial_value = element.Auto + calc_move * calc_dmg;
+                Double initial_value = element.Auto + calc_move * calc_dmg;
 
                 if (status.dead)
                 {
