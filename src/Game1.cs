@@ -8,9 +8,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using Monster_Commander;
-using Keys = Microsoft.Xna.Framework.Input.Keys;
-using ButtonState = Microsoft.Xna.Framework.Input.ButtonState;
 
 namespace Monster_Commander
 {
@@ -212,9 +209,9 @@ namespace Monster_Commander
             ToolTipTimer = 0;
 
             // Get screen dimensions
-            var test = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode;
-            screen_width = test.Width;
-            screen_height = test.Height;
+            var mode = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode;
+            screen_width = mode.Width;
+            screen_height = mode.Height;
 
             // Default fullscreen window and scale
             ToggleFullscreen(false);
@@ -582,9 +579,9 @@ namespace Monster_Commander
             spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied, SamplerState.PointClamp, null, null);
 
             // Draw the cursor
-            var cursorCoordsScreen = ScreenToGameCoords(newMouseState.X, newMouseState.Y);
-            int cursorX = cursorCoordsScreen.Item1;
-            int cursorY = cursorCoordsScreen.Item2;
+            var cursorCoords = ScreenToGameCoords(newMouseState.X, newMouseState.Y);
+            int cursorX = cursorCoords.Item1;
+            int cursorY = cursorCoords.Item2;
             cursor.SetPosition(cursorX, cursorY);
             // Shows the normal pointer
             if (Can_Select || popups.Count > 0)
@@ -610,11 +607,11 @@ namespace Monster_Commander
                 {
                     tooltipY = display_height - TEXTHEIGHT + 1;
                 }
-                if (tooltipX + (ToolTipText.Length) * TEXTWIDTH + 1 > display_width)
+                if (tooltipX + ToolTipText.Length * TEXTWIDTH + 1 > display_width)
                 {
-                    tooltipX = display_width - (ToolTipText.Length) * TEXTWIDTH - 1;
+                    tooltipX = display_width - ToolTipText.Length * TEXTWIDTH - 1;
                 }
-                DrawRectangle(tooltipX, tooltipY - 0, (ToolTipText.Length) * TEXTWIDTH + 1, TEXTHEIGHT - 1, BLACK, 0.00002f);
+                DrawRectangle(tooltipX, tooltipY, ToolTipText.Length * TEXTWIDTH + 1, TEXTHEIGHT - 1, BLACK, 0.00002f);
                 DrawText(ToolTipText, tooltipX + 1, tooltipY + 1, WHITE, null, 0f);
             }
             updated_tooltip = false;
@@ -687,16 +684,16 @@ namespace Monster_Commander
             if (stage != null)
             {
                 // Draw selection circles and stats for every monster
-                foreach (Player foo in stage.players)
+                foreach (Player player in stage.players)
                 {
-                    foreach (Monster bar in foo.monsters)
+                    foreach (Monster monster in player.monsters)
                     {
-                        DrawMonsterDetails(bar, mouse_over_button);
+                        DrawMonsterDetails(monster, mouse_over_button);
                     }
                 }
-                foreach (Monster foo in stage.dead_monsters)
+                foreach (Monster dead_monster in stage.dead_monsters)
                 {
-                    DrawMonsterDetails(foo, mouse_over_button);
+                    DrawMonsterDetails(dead_monster, mouse_over_button);
                 }
                 if (Can_Select)
                 {
@@ -795,14 +792,7 @@ namespace Monster_Commander
                 if (stage.current_player.player_type == "human")
                 {
                     // If something is selected, display that instead of hovering
-                    if (stage.selected_attack == null)
-                    {
-                        gui_monster = stage.selected_monster;
-                    }
-                    else
-                    {
-                        gui_monster = stage.selected_monster;
-                    }
+                    gui_monster = stage.selected_monster;
                 }
 
                 // Display current hover if we haven't selected anything
@@ -896,7 +886,7 @@ namespace Monster_Commander
                         activate_attack_buttons(gui_monster);
                     }
 
-                    bool portraitFlip = ((gui_monster.player.team != 1));
+                    bool portraitFlip = gui_monster.player.team != 1;
                     DrawSprite(gui_monster.portrait, gui_x + 4, gui_y + 4, 0.0003f, portraitFlip);
 
                     DrawText(gui_monster.name, gui_x + 42, gui_y + 4);
@@ -1113,17 +1103,17 @@ namespace Monster_Commander
 
             var screenCoords = GameToScreenCoords(draw_x, draw_y);
             spriteBatch.Draw(sprite.Texture, screenCoords, null, Color.White, 0f, 
-                             new Vector2(0f, 0), Instance.Scale, flip, draw_depth);
+                             new Vector2(0f, 0), Scale, flip, draw_depth);
         }
 
-        // x1 and y1 are top left corner, x2 and y2 are the width and height
-        public void DrawRectangle(int x1, int y1, int x2, int y2, Color draw_color, 
+        // x and y are the top left corner
+        public void DrawRectangle(int x, int y, int width, int height, Color draw_color, 
                                   float draw_depth = 0.0003f)
         {
-            var screenCoords = GameToScreenCoords(x1, y1);
+            var screenCoords = GameToScreenCoords(x, y);
             spriteBatch.Draw(pixel,
                              new Rectangle((int)screenCoords.X, (int)screenCoords.Y, 
-                                           x2 * Scale, y2 * Scale),
+                                           width * Scale, height * Scale),
                              null, draw_color, 0f, new Vector2(0f, 0), SpriteEffects.None, 
                              draw_depth);
         }
@@ -1257,7 +1247,6 @@ namespace Monster_Commander
                     }
                 }
 
-                int soulDisplay = 0;
                 if (monster.displayStatus.Soul > 0 && !monster.hide_soul)
                 {
                     text = monster.displayStatus.Soul + "";
@@ -1271,13 +1260,10 @@ namespace Monster_Commander
                     if(!smallButton)
                     {
                         stats_y += 8;
-                        soulDisplay += 1;
                     }
                 }
 
                 List<string> conditions = monster.listConditions(false, monster.displayStatus);
-                int count = soulDisplay;
-                soulDisplay += conditions.Count;
 
                 if(smallButton)
                 {
@@ -1323,7 +1309,6 @@ namespace Monster_Commander
                             stats_x -= 8;
                         }
                     }
-                    count++;
                 }
                    
             }
@@ -1397,7 +1382,7 @@ namespace Monster_Commander
             {
                 loaded_animations.Add(location);
 
-                String[] lines = System.IO.File.ReadAllLines("Data/Sprites/" + location + ".csv");
+                String[] lines = File.ReadAllLines("Data/Sprites/" + location + ".csv");
                 Boolean first = true;
 
                 foreach (String line in lines)
@@ -1462,7 +1447,7 @@ namespace Monster_Commander
         {
             var draw_x = (screen_x - x_min) / Scale;
             var draw_y = (screen_y - y_min) / Scale;
-            return System.Tuple.Create(draw_x, draw_y);
+            return Tuple.Create(draw_x, draw_y);
         }
         // Conversion methods for going back and forth between grid coordinates (the 2D x/y's used
         // on the board) and game screen coordinates (the positions shown in-game). Grid_X/Y and
@@ -1476,7 +1461,7 @@ namespace Monster_Commander
             var game_x = x_offset + grid_x * x_scale - grid_y * x_scale;
             var game_y = y_offset + grid_x * y_scale + grid_y * y_scale;
 
-            return System.Tuple.Create(game_x, game_y);
+            return Tuple.Create(game_x, game_y);
         }
 
         public Tuple<int, int> GameToGridCoords(int game_x, int game_y)
@@ -1486,7 +1471,7 @@ namespace Monster_Commander
             var grid_y = (int)((game_y - y_offset) / 1.0 / y_scale - double_grid_x);
             var grid_x = (int)(double_grid_x);
 
-            return System.Tuple.Create(grid_x, grid_y);
+            return Tuple.Create(grid_x, grid_y);
         }
 
         public void UpdateToolTip(String tooltip)
@@ -1563,9 +1548,8 @@ namespace Monster_Commander
         protected void ToggleFullscreen(bool fullscreen)
         {
             var mode = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode;
-            var display = new { Bounds = new Rectangle(0, 0, mode.Width, mode.Height) };
-            int width = display.Bounds.Width;
-            int height = display.Bounds.Height;
+            int width = mode.Width;
+            int height = mode.Height;
             if (!fullscreen)
             {
                 width -= 20;
@@ -1580,19 +1564,19 @@ namespace Monster_Commander
             if (fullscreen)
             {
                 Window.IsBorderless = true;
-                Window.Position = new Point(display.Bounds.X, display.Bounds.Y);
+                Window.Position = Point.Zero;
 
                 graphics.IsFullScreen = true;
-                graphics.PreferredBackBufferWidth = display.Bounds.Width;
-                graphics.PreferredBackBufferHeight = display.Bounds.Height;
+                graphics.PreferredBackBufferWidth = mode.Width;
+                graphics.PreferredBackBufferHeight = mode.Height;
 
-                x_min = (display.Bounds.Width - scaled_window_width) / 2;
-                y_min = (display.Bounds.Height - scaled_window_height) / 2;
+                x_min = (mode.Width - scaled_window_width) / 2;
+                y_min = (mode.Height - scaled_window_height) / 2;
             }
             else
             {
                 Window.IsBorderless = false;
-                Window.Position = new Point(display.Bounds.X, display.Bounds.Y);
+                Window.Position = Point.Zero;
 
                 graphics.IsFullScreen = true;
                 graphics.PreferredBackBufferWidth = scaled_window_width;
@@ -1733,7 +1717,7 @@ namespace Monster_Commander
                 {
 
                     int pos = 0;
-                    int tasks = 0;
+                    int index = 0;
 
                     //Fix if monsters is larger then buttons; toggle between player1 and player2
                     if (player.monsters.Count <= monsterButtonCount)
@@ -1749,14 +1733,14 @@ namespace Monster_Commander
 
                         foreach (Monster monster in player.monsters)
                         {
-                            if (pos + tasks >= 0 && pos + tasks < monsterButtonCount)
+                            if (pos + index >= 0 && pos + index < monsterButtonCount)
                             {
                                 if (player.number == 1)
-                                    p1MonsterButtons[pos + tasks].SetMonster(monster);
+                                    p1MonsterButtons[pos + index].SetMonster(monster);
                                 if (player.number == 2)
-                                    p2MonsterButtons[pos + tasks].SetMonster(monster);
+                                    p2MonsterButtons[pos + index].SetMonster(monster);
                             }
-                            tasks += 1;
+                            index += 1;
                         }
                     }
 
@@ -1774,14 +1758,14 @@ namespace Monster_Commander
 
                         foreach (Monster monster in player.monsters)
                         {
-                            if (pos + tasks >= 0 && pos + tasks < smallMonsterButtonCount)
+                            if (pos + index >= 0 && pos + index < smallMonsterButtonCount)
                             {
                                 if (player.number == 1)
-                                    p1SmallMonsterButtons[pos + tasks].SetMonster(monster);
+                                    p1SmallMonsterButtons[pos + index].SetMonster(monster);
                                 if (player.number == 2)
-                                    p2SmallMonsterButtons[pos + tasks].SetMonster(monster);
+                                    p2SmallMonsterButtons[pos + index].SetMonster(monster);
                             }
-                            tasks += 1;
+                            index += 1;
                         }
                     }
                 }
@@ -1810,9 +1794,9 @@ namespace Monster_Commander
 
             if(monster.EndAttack != null && (monster.attacks.Count < 8))
             {
-                AttackButton startBtn = hud_buttons[7];
-                startBtn.Active = true;
-                startBtn.SetAttack(monster.EndAttack);
+                AttackButton endBtn = hud_buttons[7];
+                endBtn.Active = true;
+                endBtn.SetAttack(monster.EndAttack);
             }
         }
 
