@@ -128,7 +128,7 @@ namespace Monster_Commander
         public Monster(Stage _stage, String _mon_id, Player _player, Tile _tile) : base(null, 0, 0, false, 0.5f, false, false, 0.5f, true, false, false)
         {
             this.stage = _stage;
-            Dictionary<string, string> strings = Game1.Instance.Monster_Data[_mon_id];
+            Dictionary<string, string> monster_stats = Game1.Instance.Monster_Data[_mon_id];
             this.mon_id = _mon_id;
             this.player = _player;
             this.player.monsters.Add(this);
@@ -142,76 +142,76 @@ namespace Monster_Commander
 
             this.select_anim = new AnimationSelect(this);
 
-            this.name = strings["Name"];
-            this.level = int.Parse(strings["Level"]);
+            this.name = monster_stats["Name"];
+            this.level = int.Parse(monster_stats["Level"]);
 
             this.commander = false;
-            if (strings["Commander"] != "")
+            if (monster_stats["Commander"] != "")
             {
                 this.commander = true;
                 this.player.commander = this;
             }
 
-            this.MaxHeart = int.Parse(strings["Life"]);
-            this.Move = int.Parse(strings["Move"]);
-            this.StrikeDefense = int.Parse(strings["StrikeDefense"]);
-            this.FireDefense = int.Parse(strings["FireDefense"]);
-            this.IceDefense = int.Parse(strings["IceDefense"]);
+            this.MaxHeart = int.Parse(monster_stats["Life"]);
+            this.Move = int.Parse(monster_stats["Move"]);
+            this.StrikeDefense = int.Parse(monster_stats["StrikeDefense"]);
+            this.FireDefense = int.Parse(monster_stats["FireDefense"]);
+            this.IceDefense = int.Parse(monster_stats["IceDefense"]);
             this.permanent_terrain = false;
-            if (strings["Terrain"] != "")
+            if (monster_stats["Terrain"] != "")
             {
                 this.permanent_terrain = true;
             }
             this.permanent_rooted = false;
-            if (strings["Rooted"] != "")
+            if (monster_stats["Rooted"] != "")
             {
                 this.permanent_rooted = true;
             }
             this.permanent_floating = false;
-            if (strings["Float"] != "")
+            if (monster_stats["Float"] != "")
             {
                 this.permanent_floating = true;
             }
             this.permanent_resist_poison = false;
             this.InherentLightningHeal = false;
-            if (strings["LightningHeal"] != "")
+            if (monster_stats["LightningHeal"] != "")
             {
                 this.InherentLightningHeal = true;
             }
 
-            Game1.Instance.LoadSprites("Monsters/" + strings["SpriteGroup"]);
-            idle_anim = Game1.Instance.Sprite_Data[strings["IdleSprite"]];
+            Game1.Instance.LoadSprites("Monsters/" + monster_stats["SpriteGroup"]);
+            idle_anim = Game1.Instance.Sprite_Data[monster_stats["IdleSprite"]];
             idle_shield_anim = idle_anim;
-            if (strings["IdleShieldSprite"] != "")
+            if (monster_stats["IdleShieldSprite"] != "")
             {
-                idle_shield_anim = Game1.Instance.Sprite_Data[strings["IdleShieldSprite"]];
+                idle_shield_anim = Game1.Instance.Sprite_Data[monster_stats["IdleShieldSprite"]];
             }
-            hurt_anim = Game1.Instance.Sprite_Data[strings["HurtSprite"]];
-            walk_anim = Game1.Instance.Sprite_Data[strings["WalkSprite"]];
-            walk_anim2 = Game1.Instance.Sprite_Data[strings["WalkBackSprite"]];
+            hurt_anim = Game1.Instance.Sprite_Data[monster_stats["HurtSprite"]];
+            walk_anim = Game1.Instance.Sprite_Data[monster_stats["WalkSprite"]];
+            walk_anim2 = Game1.Instance.Sprite_Data[monster_stats["WalkBackSprite"]];
 
-            portrait = Game1.Instance.Sprite_Data[strings["PortraitSprite"]];
-            smallPortrait = Game1.Instance.Sprite_Data[strings["SmallPortraitSprite"]];
+            portrait = Game1.Instance.Sprite_Data[monster_stats["PortraitSprite"]];
+            smallPortrait = Game1.Instance.Sprite_Data[monster_stats["SmallPortraitSprite"]];
 
             this.SetAnimation(idle_anim, false);
 
             alt_sprites_with_soul = false;
-            if (strings["AltSpritesWithSoul"] != "")
+            if (monster_stats["AltSpritesWithSoul"] != "")
             {
                 this.alt_sprites_with_soul = true;
             }
             if (alt_sprites_with_soul)
             {
-                idle_anim_alt = Game1.Instance.Sprite_Data[strings["IdleSpriteAlt"]];
-                hurt_anim_alt = Game1.Instance.Sprite_Data[strings["HurtSpriteAlt"]];
-                walk_anim_alt = Game1.Instance.Sprite_Data[strings["WalkSpriteAlt"]];
-                walk_anim2_alt = Game1.Instance.Sprite_Data[strings["WalkBackSpriteAlt"]];
+                idle_anim_alt = Game1.Instance.Sprite_Data[monster_stats["IdleSpriteAlt"]];
+                hurt_anim_alt = Game1.Instance.Sprite_Data[monster_stats["HurtSpriteAlt"]];
+                walk_anim_alt = Game1.Instance.Sprite_Data[monster_stats["WalkSpriteAlt"]];
+                walk_anim2_alt = Game1.Instance.Sprite_Data[monster_stats["WalkBackSpriteAlt"]];
 
 
             }
 
             hide_soul = false;
-            if (strings["HideSoul"] != "")
+            if (monster_stats["HideSoul"] != "")
             {
                 this.hide_soul = true;
             }
@@ -226,47 +226,47 @@ namespace Monster_Commander
             this.selection_circle.Visible = false;
             this.dependent_sprites.Add(this.selection_circle);
 
-            if (strings["StartAttack"] != "")
+            if (monster_stats["StartAttack"] != "")
             {
-                StartAttack = new Attack(stage, this, strings["StartAttack"], "start");
+                StartAttack = new Attack(stage, this, monster_stats["StartAttack"], "start");
             }
-            if (strings["EndAttack"] != "")
+            if (monster_stats["EndAttack"] != "")
             {
-                EndAttack = new Attack(stage, this, strings["EndAttack"], "end");
+                EndAttack = new Attack(stage, this, monster_stats["EndAttack"], "end");
             }
 
             attacks = new List<Attack>();
-            if (strings["Attack1"] != "")
+            if (monster_stats["Attack1"] != "")
             {
-                this.attacks.Add(new Attack(stage, this, strings["Attack1"], "normal"));
+                this.attacks.Add(new Attack(stage, this, monster_stats["Attack1"], "normal"));
             }
-            if (strings["Attack2"] != "")
+            if (monster_stats["Attack2"] != "")
             {
-                this.attacks.Add(new Attack(stage, this, strings["Attack2"], "normal"));
+                this.attacks.Add(new Attack(stage, this, monster_stats["Attack2"], "normal"));
             }
-            if (strings["Attack3"] != "")
+            if (monster_stats["Attack3"] != "")
             {
-                this.attacks.Add(new Attack(stage, this, strings["Attack3"], "normal"));
+                this.attacks.Add(new Attack(stage, this, monster_stats["Attack3"], "normal"));
             }
-            if (strings["Attack4"] != "")
+            if (monster_stats["Attack4"] != "")
             {
-                this.attacks.Add(new Attack(stage, this, strings["Attack4"], "normal"));
+                this.attacks.Add(new Attack(stage, this, monster_stats["Attack4"], "normal"));
             }
-            if (strings["Attack5"] != "")
+            if (monster_stats["Attack5"] != "")
             {
-                this.attacks.Add(new Attack(stage, this, strings["Attack5"], "normal"));
+                this.attacks.Add(new Attack(stage, this, monster_stats["Attack5"], "normal"));
             }
-            if (strings["Attack6"] != "")
+            if (monster_stats["Attack6"] != "")
             {
-                this.attacks.Add(new Attack(stage, this, strings["Attack6"], "normal"));
+                this.attacks.Add(new Attack(stage, this, monster_stats["Attack6"], "normal"));
             }
-            if (strings["Attack7"] != "")
+            if (monster_stats["Attack7"] != "")
             {
-                this.attacks.Add(new Attack(stage, this, strings["Attack7"], "normal"));
+                this.attacks.Add(new Attack(stage, this, monster_stats["Attack7"], "normal"));
             }
-            if (strings["Attack8"] != "")
+            if (monster_stats["Attack8"] != "")
             {
-                this.attacks.Add(new Attack(stage, this, strings["Attack8"], "normal"));
+                this.attacks.Add(new Attack(stage, this, monster_stats["Attack8"], "normal"));
             }
 
             if (mon_id == "random_overseer")
@@ -403,29 +403,25 @@ namespace Monster_Commander
         //Get the amount of tiles the monster can travel onto this turn.
         public int FindMove()
         {
-            int total = this.Move;
-            return total;
+            return this.Move;
         }
 
         //Get the amount of damage the monster takes from strike damage
         public int FindStrikeDefense()
         {
-            int total = this.StrikeDefense;
-            return total;
+            return this.StrikeDefense;
         }
 
         //Get the amount of damage the monster takes from fire damage
         public int FindFireDefense()
         {
-            int total = this.FireDefense;
-            return total;
+            return this.FireDefense;
         }
 
         //Get the amount of damage the monster takes from ice damage
         public int FindIceDefense()
         {
-            int total = this.IceDefense;
-            return total;
+            return this.IceDefense;
         }
 
         //Get the monster's ai type. Slow or standard.
@@ -758,8 +754,8 @@ namespace Monster_Commander
             }
             if (attackTextTimer == 0)
             {
-                AttackText nexText = attack_text_queue.Dequeue();
-                nexText.Activate(this.Draw_X, this.Draw_Y);
+                AttackText nextText = attack_text_queue.Dequeue();
+                nextText.Activate(this.Draw_X, this.Draw_Y);
                 if (attack_text_queue.Count > 0)
                 {
                     attackTextTimer = 48;

@@ -255,9 +255,9 @@ namespace Monster_Commander
 
 		public string random_monster()
 		{
-			string[] lowtierpool = {"yamodo2", "ramport3", "brakalope3", "boltrush3", "skillery3", "valorge3", "glumnal3", "pora3", "trolox2", "test", "majini3"};
-			int index = Game1.Instance.random.Next(lowtierpool.Length);
-			return lowtierpool[index];
+			string[] monsterpool = {"yamodo2", "ramport3", "brakalope3", "boltrush3", "skillery3", "valorge3", "glumnal3", "pora3", "trolox2", "test", "majini3"};
+			int index = Game1.Instance.random.Next(monsterpool.Length);
+			return monsterpool[index];
 		}
 
 		public bool is_valid(int x, int y)
@@ -395,11 +395,11 @@ namespace Monster_Commander
 			selected_attack = null;
 			if (current_player.player_type == "human")
 			{
-				for (int row_ind = 0; row_ind < width; row_ind++)
+				for (int col_ind = 0; col_ind < width; col_ind++)
 				{
-					for (int col_ind = 0; col_ind < height; col_ind++)
+					for (int row_ind = 0; row_ind < height; row_ind++)
 					{
-						Tile tile = board[row_ind, col_ind];
+						Tile tile = board[col_ind, row_ind];
 						tile.potential_target = false;
 						tile.illegal_target = false;
 					}
@@ -883,17 +883,17 @@ namespace Monster_Commander
 			if (dead_monsters.Count > 0)
 			{
 				// if Overseer died, let's call it a game and announce winner
-				List<Player> deads = new List<Player>();
+				List<Player> defeated_players = new List<Player>();
 				foreach (Monster dead in dead_monsters)
 				{
 					if (dead.commander)
 					{
-						deads.Add(dead.player);
+						defeated_players.Add(dead.player);
 					}
 				}
 				foreach (Player player in players)
 				{
-					if (deads.Contains(player))
+					if (defeated_players.Contains(player))
 					{
 						if (player.number == 1)
 						{
@@ -904,7 +904,7 @@ namespace Monster_Commander
 						break;
 					}
 				}
-				if (deads.Count == 0)
+				if (defeated_players.Count == 0)
 				{
 					// do death animation and to remove dead monsters
 					death_animation.start(dead_monsters);
