@@ -123,36 +123,36 @@ namespace Monster_Commander
             this.Weak = false;
             this.JustWeak = false;
             this.PermWeak = false;
-            this.Challenged = (Monster)null;
+            this.Challenged = null;
             this.JustChallenged = false;
             this.FakeRooted = false;
             this.FakeSlow = false;
             this.FakeStunned = false;
             this.FakeWeak = false;
             this.FakeChallenged = false;
-            this.Shielded = (Player)null;
+            this.Shielded = null;
             this.JustShielded = false;
             this.PermShielded = false;
-            this.Drenched = (Player)null;
+            this.Drenched = null;
             this.JustDrenched = false;
-            this.Immune = (Player)null;
+            this.Immune = null;
             this.JustImmune = false;
-            this.Reflect = (Player)null;
+            this.Reflect = null;
             this.JustReflect = false;
-            this.LightningHeal = (Player)null;
+            this.LightningHeal = null;
             this.JustLightningHeal = false;
             this.Strong = false;
             this.PermStrong = false;
-            this.Breached = (Player)null;
+            this.Breached = null;
             this.PermBreached = false;
-            this.Scorched = (Player)null;
+            this.Scorched = null;
             this.PermScorched = false;
             this.did_main = false;
             this.did_move = false;
             this.did_minor = false;
             this.acted = false;
             this.dead = false;
-            this.ShieldedAnimation = (Player)null;
+            this.ShieldedAnimation = null;
             this.JustShieldedAnimation = false;
             this.ConditionSprites = new List<ConditionSprite>();
         }
@@ -207,7 +207,7 @@ namespace Monster_Commander
             this.dead = status.dead;
             this.ShieldedAnimation = status.ShieldedAnimation;
             this.JustShieldedAnimation = status.JustShieldedAnimation;
-            this.ConditionSprites = new List<ConditionSprite>((IEnumerable<ConditionSprite>)status.ConditionSprites);
+            this.ConditionSprites = new List<ConditionSprite>(status.ConditionSprites);
         }
 
         public void EndConditions()
@@ -220,26 +220,26 @@ namespace Monster_Commander
             this.JustStunned = false;
             this.Weak = false;
             this.JustWeak = false;
-            this.Challenged = (Monster)null;
+            this.Challenged = null;
             this.JustChallenged = false;
-            this.Shielded = (Player)null;
+            this.Shielded = null;
             this.JustShielded = false;
-            this.Drenched = (Player)null;
+            this.Drenched = null;
             this.JustDrenched = false;
-            this.Immune = (Player)null;
+            this.Immune = null;
             this.JustImmune = false;
-            this.Reflect = (Player)null;
+            this.Reflect = null;
             this.JustReflect = false;
-            this.LightningHeal = (Player)null;
+            this.LightningHeal = null;
             this.JustLightningHeal = false;
             this.Strong = false;
-            this.Breached = (Player)null;
-            this.Scorched = (Player)null;
+            this.Breached = null;
+            this.Scorched = null;
             this.did_main = false;
             this.did_move = false;
             this.did_minor = false;
             this.acted = false;
-            this.ShieldedAnimation = (Player)null;
+            this.ShieldedAnimation = null;
             this.JustShieldedAnimation = false;
         }
 
@@ -270,59 +270,59 @@ namespace Monster_Commander
                     if (this.JustChallenged)
                         this.JustChallenged = false;
                     else
-                        this.Challenged = (Monster)null;
+                        this.Challenged = null;
                     this.Strong = false;
                 }
-                if ((object)this.Shielded == (object)currentPlayer)
+                if (this.Shielded == currentPlayer)
                 {
                     if (this.JustShielded)
                         this.JustShielded = false;
                     else
-                        this.Shielded = (Player)null;
+                        this.Shielded = null;
                 }
-                if ((object)this.Drenched == (object)currentPlayer)
+                if (this.Drenched == currentPlayer)
                 {
                     if (this.JustDrenched)
                         this.JustDrenched = false;
                     else
-                        this.Drenched = (Player)null;
+                        this.Drenched = null;
                 }
-                if ((object)this.Immune == (object)currentPlayer)
+                if (this.Immune == currentPlayer)
                 {
                     if (this.JustImmune)
                         this.JustImmune = false;
                     else
-                        this.Immune = (Player)null;
+                        this.Immune = null;
                 }
-                if ((object)this.Reflect == (object)currentPlayer)
+                if (this.Reflect == currentPlayer)
                 {
                     if (this.JustReflect)
                         this.JustReflect = false;
                     else
-                        this.Reflect = (Player)null;
+                        this.Reflect = null;
                 }
-                if ((object)this.LightningHeal == (object)currentPlayer)
+                if (this.LightningHeal == currentPlayer)
                 {
                     if (this.JustLightningHeal)
                         this.JustLightningHeal = false;
                     else
-                        this.LightningHeal = (Player)null;
+                        this.LightningHeal = null;
                 }
-                if ((object)this.ShieldedAnimation == (object)currentPlayer)
+                if (this.ShieldedAnimation == currentPlayer)
                 {
                     if (this.JustShieldedAnimation)
                         this.JustShieldedAnimation = false;
                     else
-                        this.ShieldedAnimation = (Player)null;
+                        this.ShieldedAnimation = null;
                 }
                 ++index;
                 if (index >= Game1.Instance.stage.players.Count)
                     index = 0;
                 currentPlayer = Game1.Instance.stage.players[index];
-                if ((object)this.Breached == (object)currentPlayer)
-                    this.Breached = (Player)null;
-                if ((object)this.Scorched == (object)currentPlayer)
-                    this.Scorched = (Player)null;
+                if (this.Breached == currentPlayer)
+                    this.Breached = null;
+                if (this.Scorched == currentPlayer)
+                    this.Scorched = null;
             }
         }
     }

@@ -41,14 +41,14 @@ namespace Monster_Commander
                 string[] lines = text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
                 for (int i = 0; i < lines.Length; i++)
                 {
-                    int x_offset = 0;
+                    int center_offset = 0;
                     if (center)
                     {
                         Console.WriteLine(lines[i].Length + " " + lines[i]);
-                        x_offset = (max_width - (lines[i].Length * Game1.TEXTWIDTH))/2;
+                        center_offset = (max_width - (lines[i].Length * Game1.TEXTWIDTH))/2;
                     }
 
-                    Game1.Instance.DrawText(lines[i], Draw_X + this.x_offset + x_offset, 
+                    Game1.Instance.DrawText(lines[i], Draw_X + this.x_offset + center_offset, 
                                             Draw_Y + y_offset + i*Game1.TEXTHEIGHT, Game1.WHITE);
                 }
             }

@@ -14,19 +14,19 @@ namespace Monster_Commander
         public double true_x { get; set; }
         public double true_y { get; set; }
         public Tile tile { get; set; }
-        public Tile tile2 { get; set; }
-        public Projectile(SpriteData animation, bool draw_flip, Tile _tile, Tile _tile2, int _duration, double _vert_accel)
+        public Tile target_tile { get; set; }
+        public Projectile(SpriteData animation, bool draw_flip, Tile _tile, Tile _target_tile, int _duration, double _vert_accel)
             : base(animation, 0, 0, draw_flip, .5f, false, false, .5f, true, false, false)
         {
             tile = _tile;
-            tile2 = _tile2;
+            target_tile = _target_tile;
             duration = _duration;
             vert_accel = _vert_accel;
             SetPositionToGrid(_tile.x, _tile.y);
             timer = 0;
-            x_speed = (double)(tile2.x - tile.x - tile2.y + tile.y) * Game1.x_scale / this.duration;
-            y_speed = (double)(tile2.x - tile.x + tile2.y - tile.y) * Game1.y_scale / this.duration;
-            vspeed = -(double)(this.vert_accel * this.duration) / 2;
+            x_speed = (double)(target_tile.x - tile.x - target_tile.y + tile.y) * Game1.x_scale / this.duration;
+            y_speed = (double)(target_tile.x - tile.x + target_tile.y - tile.y) * Game1.y_scale / this.duration;
+            vspeed = -(this.vert_accel * this.duration) / 2;
             true_x = Draw_X;
             true_y = Draw_Y;
         }

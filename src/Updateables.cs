@@ -30,7 +30,6 @@ namespace Monster_Commander
         public Monster monster { get; set; }
 
         public AnimationSelect(Monster _monster)
-            : base()
         {
             this.monster = _monster;
         }
@@ -116,13 +115,12 @@ namespace Monster_Commander
         private int timer;
         private Sprite background;
         private Sprite portrait;
-        private TextSprite text1;
-        private TextSprite text2;
+        private TextSprite player_text;
+        private TextSprite turn_text;
 
-        public Monster_Commander.Player player { get; set; }
+        public Player player { get; set; }
 
-        public TurnTransition(Monster_Commander.Player _player)
-            : base()
+        public TurnTransition(Player _player)
         {
             this.player = _player;
         }
@@ -130,14 +128,14 @@ namespace Monster_Commander
         public void start()
         {
             this.active = true;
-            this.background = new Sprite(Game1.Instance.Sprite_Data["turn_transition"], 480, 0, false, 0.0005f, false, false, 0.5f, true, false, false);
+            this.background = new Sprite(Game1.Instance.Sprite_Data["turn_transition"], Game1.Instance.display_width, 0, false, 0.0005f, false, false, 0.5f, true, false, false);
             this.background.Draw_Color = this.player.color;
             this.portrait = new Sprite(this.player.commander.portrait, 880, 50, false, 0.00045f, false, false, 0.5f, true, false, false);
             this.portrait.Draw_Scale = 2;
             if (this.player.team != 1)
                 this.portrait.Draw_Flip = true;
-            this.text1 = new TextSprite("Player " + this.player.number, Game1.WHITE, 880, 120, 2, 0.00045f);
-            this.text2 = new TextSprite("Turn", Game1.WHITE, 880 + Game1.TEXTWIDTH * 4, 140, 2, 0.00045f);
+            this.player_text = new TextSprite("Player " + this.player.number, Game1.WHITE, 880, 120, 2, 0.00045f);
+            this.turn_text = new TextSprite("Turn", Game1.WHITE, 880 + Game1.TEXTWIDTH * 4, 140, 2, 0.00045f);
         }
 
         public override void Update()
@@ -149,15 +147,15 @@ namespace Monster_Commander
             {
                 this.background.SetPosition(this.background.Draw_X - 1, this.background.Draw_Y);
                 this.portrait.SetPosition(this.portrait.Draw_X - 2, this.portrait.Draw_Y);
-                this.text1.SetPosition(this.text1.Draw_X - 2, this.text1.Draw_Y);
-                this.text2.SetPosition(this.text2.Draw_X - 2, this.text2.Draw_Y);
+                this.player_text.SetPosition(this.player_text.Draw_X - 2, this.player_text.Draw_Y);
+                this.turn_text.SetPosition(this.turn_text.Draw_X - 2, this.turn_text.Draw_Y);
             }
             else
             {
                 this.background.SetPosition(this.background.Draw_X - 15, this.background.Draw_Y);
                 this.portrait.SetPosition(this.portrait.Draw_X - 30, this.portrait.Draw_Y);
-                this.text1.SetPosition(this.text1.Draw_X - 30, this.text1.Draw_Y);
-                this.text2.SetPosition(this.text2.Draw_X - 30, this.text2.Draw_Y);
+                this.player_text.SetPosition(this.player_text.Draw_X - 30, this.player_text.Draw_Y);
+                this.turn_text.SetPosition(this.turn_text.Draw_X - 30, this.turn_text.Draw_Y);
             }
             if (this.timer == 20)
                 this.slow = true;

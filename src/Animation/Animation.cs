@@ -24,7 +24,7 @@ namespace Monster_Commander
 
         public virtual void finish()
         {
-            this.monster.animation = (Animation) null;
+            this.monster.animation = null;
             Game1.Instance.stage.FinishAttack();
         }
 
@@ -79,31 +79,31 @@ namespace Monster_Commander
             this.tile = _tile;
             this.start_tile = this.monster.status.tile;
             this.timer1 = 0;
-            int num1 = this.tile.x - this.start_tile.x;
-            int num2 = this.tile.y - this.start_tile.y;
+            int dx = this.tile.x - this.start_tile.x;
+            int dy = this.tile.y - this.start_tile.y;
             this.draw_back = false;
-            if (num1 >= 0 && num1 == num2)
+            if (dx >= 0 && dx == dy)
             {
                 this.monster.SetAnimation(this.monster.walk_anim, false);
                 this.draw_flip = this.monster.default_draw_flip;
             }
-            else if (num1 < 0 && num1 == num2)
+            else if (dx < 0 && dx == dy)
             {
                 this.monster.SetAnimation(this.monster.walk_anim2, false);
                 this.draw_flip = this.monster.default_draw_flip;
                 this.draw_back = true;
             }
-            else if (num1 > 0 && num1 >= Math.Abs(num2))
+            else if (dx > 0 && dx >= Math.Abs(dy))
             {
                 this.monster.SetAnimation(this.monster.walk_anim, false);
                 this.draw_flip = false;
             }
-            else if (num2 > 0 && num2 >= Math.Abs(num1))
+            else if (dy > 0 && dy >= Math.Abs(dx))
             {
                 this.monster.SetAnimation(this.monster.walk_anim, false);
                 this.draw_flip = true;
             }
-            else if (num1 < 0 && -num1 >= Math.Abs(num2))
+            else if (dx < 0 && -dx >= Math.Abs(dy))
             {
                 this.monster.SetAnimation(this.monster.walk_anim2, false);
                 this.draw_flip = true;

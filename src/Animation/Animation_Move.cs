@@ -41,13 +41,12 @@ namespace Monster_Commander
 
         public override void update()
         {
-            int shift_x = shiftx;
             int shift_y = 0;
             if (timer1 % 2 == 0)
             {
                 shift_y = shifty;
             }
-            monster.SetPositionRelative(shift_x, shift_y);
+            monster.SetPositionRelative(shiftx, shift_y);
             timer1++;
             if (timer1 >= 16)
             {

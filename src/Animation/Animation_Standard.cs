@@ -265,7 +265,7 @@ namespace Monster_Commander
                         }
                         x_speed = (double)(x_dist - y_dist_opp) * Game1.x_scale / move_time;
                         y_speed = (double)(x_dist + y_dist_opp) * Game1.y_scale / move_time;
-                        vspeed = -(double)(fly_accel * move_time) / 2;
+                        vspeed = -(fly_accel * move_time) / 2;
                         true_x = monster.Draw_X;
                         true_y = monster.Draw_Y;
                         if (tile.x + tile.y > start_tile.x + start_tile.y)
@@ -317,9 +317,7 @@ namespace Monster_Commander
             }
             if (moved && move_type == "charge" && !move_finished)
             {
-                int shift_x = shiftx * 2;
-                int shift_y = shifty;
-                monster.SetPositionRelative(shift_x, shift_y);
+                monster.SetPositionRelative(shiftx * 2, shifty);
                 movement_timer++;
                 if (movement_timer >= 8)
                 {
@@ -401,8 +399,7 @@ namespace Monster_Commander
                                 Tile t = Game1.Instance.stage.board[i, j];
                                 if(t.terrain.soul_well && t.controller != null && t.controller.Equals(attack.monster.player))
                                 {
-                                    SpriteData selected_projectile = projectile;
-                                    Projectile new_projectile = new Projectile(selected_projectile, this.draw_flip, t, start_tile, this.projectile_duration, this.projectile_accel);
+                                    Projectile new_projectile = new Projectile(projectile, this.draw_flip, t, start_tile, this.projectile_duration, this.projectile_accel);
                                     Sprite new_effect = new Sprite(Game1.Instance.Sprite_Data["effect_frost_small"], 0, 0, false, 0.5f, true, false, 0.5f, true, false, false);
                                     new_effect.SetPositionToGrid(t.x, t.y);
                                     next_radius_growth = new_projectile.duration;

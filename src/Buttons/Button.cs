@@ -182,8 +182,6 @@ namespace Monster_Commander
 
     public class SmallMonsterButton : MonsterButton
     {
-        public Monster monster { get; set; }
-
         public SmallMonsterButton(SpriteData animation, int draw_x = 0, int draw_y = 0, 
                                     bool draw_flip = false, float draw_depth = 0.0002f, string selection_sprite = "button_box_small")
             : base(animation, draw_x, draw_y, draw_flip, draw_depth, selection_sprite)
