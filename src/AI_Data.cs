@@ -235,8 +235,8 @@ namespace Monster_Commander
                 this.soul_values[mon] = this.monster_soul_values[mon.mon_id];
             if (mon.commander)
             {
-                this.mons[mon].Add(new AiDnaMonster(this.commander_auto_value, (double)this.commander_range, (double)this.commander_slow_range, (double)this.commander_slow_range, this.commander_nondamage, 0.0, false, 1.0));
-                this.mons[mon].Add(new AiDnaMonster(this.commander_auto_value, (double)this.commander_range, (double)this.commander_slow_range, (double)this.commander_slow_range, 0.0, this.commander_damage, false, 1.0));
+                this.mons[mon].Add(new AiDnaMonster(this.commander_auto_value, this.commander_range, this.commander_slow_range, this.commander_slow_range, this.commander_nondamage, 0.0, false, 1.0));
+                this.mons[mon].Add(new AiDnaMonster(this.commander_auto_value, this.commander_range, this.commander_slow_range, this.commander_slow_range, 0.0, this.commander_damage, false, 1.0));
             }
             else
             {
@@ -246,7 +246,7 @@ namespace Monster_Commander
                 foreach (Attack attack in mon.attacks)
                 {
                     if (attack.action_type == "move" && attack.movement)
-                        moveRange = (double)attack.GetRange();
+                        moveRange = attack.GetRange();
                     else if (attack.action_type == "main")
                         attackList.Add(attack);
                 }
@@ -255,12 +255,12 @@ namespace Monster_Commander
                 this.mons[mon].Add(new AiDnaMonster(auto, moveRange, moveRange, 0.0, this.rate_movement, 0.0, false, 1.0));
                 foreach (Attack attack in attackList)
                 {
-                    double mobileRange = moveRange + (double)attack.Range + (double)attack.area;
-                    double slowRange = (double)attack.Range + (double)attack.area;
-                    double rootRange = (double)attack.Range + (double)attack.area;
-                    double allyMobileRange = moveRange + (double)attack.Range + (double)attack.area;
-                    double allySlowRange = (double)attack.Range + (double)attack.area;
-                    double allyRootRange = (double)attack.Range + (double)attack.area;
+                    double mobileRange = moveRange + attack.Range + attack.area;
+                    double slowRange = attack.Range + attack.area;
+                    double rootRange = attack.Range + attack.area;
+                    double allyMobileRange = moveRange + attack.Range + attack.area;
+                    double allySlowRange = attack.Range + attack.area;
+                    double allyRootRange = attack.Range + attack.area;
                     if (attack.movement && !attack.teleport || attack.RangeType == "charge")
                     {
                         rootRange = 0.0;
@@ -277,49 +277,49 @@ namespace Monster_Commander
                     }
                     if (attack.RangeType == "all" || attack.AreaType == "all")
                     {
-                        mobileRange = (double)this.max_range;
-                        slowRange = (double)this.max_range;
-                        rootRange = (double)this.max_range;
-                        allyMobileRange = (double)this.max_range;
-                        allySlowRange = (double)this.max_range;
-                        allyRootRange = (double)this.max_range;
+                        mobileRange = this.max_range;
+                        slowRange = this.max_range;
+                        rootRange = this.max_range;
+                        allyMobileRange = this.max_range;
+                        allySlowRange = this.max_range;
+                        allyRootRange = this.max_range;
                     }
-                    double mobile = Math.Min((double)this.max_range, mobileRange);
-                    double slow = Math.Min((double)this.max_range, slowRange);
-                    double root = Math.Min((double)this.max_range, rootRange);
-                    double allyMobileCapped = Math.Min((double)this.max_range, allyMobileRange);
-                    double allySlowCapped = Math.Min((double)this.max_range, allySlowRange);
-                    double allyRootCapped = Math.Min((double)this.max_range, allyRootRange);
-                    double allyMobile = this.ally_range_multiplier * (double)this.max_range + allyMobileCapped * (1.0 - this.ally_range_multiplier);
-                    double allySlow = this.ally_range_multiplier * (double)this.max_range + allySlowCapped * (1.0 - this.ally_range_multiplier);
-                    double allyRoot = this.ally_range_multiplier * (double)this.max_range + allyRootCapped * (1.0 - this.ally_range_multiplier);
+                    double mobile = Math.Min(this.max_range, mobileRange);
+                    double slow = Math.Min(this.max_range, slowRange);
+                    double root = Math.Min(this.max_range, rootRange);
+                    double allyMobileCapped = Math.Min(this.max_range, allyMobileRange);
+                    double allySlowCapped = Math.Min(this.max_range, allySlowRange);
+                    double allyRootCapped = Math.Min(this.max_range, allyRootRange);
+                    double allyMobile = this.ally_range_multiplier * this.max_range + allyMobileCapped * (1.0 - this.ally_range_multiplier);
+                    double allySlow = this.ally_range_multiplier * this.max_range + allySlowCapped * (1.0 - this.ally_range_multiplier);
+                    double allyRoot = this.ally_range_multiplier * this.max_range + allyRootCapped * (1.0 - this.ally_range_multiplier);
                     double damage = 0.0;
                     double effect = 0.0;
                     double dispel = 0.0;
                     double areaMultiplier = 1.0;
                     if (attack.StrikeDamage > 0)
                     {
-                        damage += (double)attack.StrikeDamage;
+                        damage += attack.StrikeDamage;
                         effect -= this.average_armor;
                     }
                     if (attack.FireDamage > 0)
                     {
-                        damage += (double)attack.FireDamage;
+                        damage += attack.FireDamage;
                         effect -= this.average_fire_armor;
                     }
                     if (attack.IceDamage > 0 || attack.DeathKnell)
                     {
-                        damage += (double)attack.IceDamage;
+                        damage += attack.IceDamage;
                         if (attack.DeathKnell)
                             damage += this.rate_deathknell;
                         effect -= this.average_ice_armor;
                     }
-                    double damageWithLightning = damage + (double)attack.LightningDamage;
-                    double damageWithAcid = damageWithLightning + (double)attack.AcidDamage;
+                    double damageWithLightning = damage + attack.LightningDamage;
+                    double damageWithAcid = damageWithLightning + attack.AcidDamage;
                     double ratedDamage = damageWithAcid * this.rate_damage;
-                    double effectAfterHealing = effect - (double)attack.Healing * this.rate_healing;
-                    double totalDamage = ratedDamage * (double)attack.Multihit;
-                    double totalEffect = effectAfterHealing * (double)attack.Multihit;
+                    double effectAfterHealing = effect - attack.Healing * this.rate_healing;
+                    double totalDamage = ratedDamage * attack.Multihit;
+                    double totalEffect = effectAfterHealing * attack.Multihit;
                     if (attack.Cure)
                         totalEffect -= this.rate_cure;
                     if (attack.Dispel)
@@ -337,9 +337,9 @@ namespace Monster_Commander
                     if (attack.Drench)
                         totalEffect -= this.rate_drench;
                     if (attack.RangeType == "line")
-                        areaMultiplier += (double)(attack.area - 1) * this.rate_line;
+                        areaMultiplier += (attack.area - 1) * this.rate_line;
                     else if (attack.AreaType == "standard")
-                        areaMultiplier += (double)attack.area * this.rate_area;
+                        areaMultiplier += attack.area * this.rate_area;
                     else if (attack.AreaType == "all")
                     {
                         if (attack.TargetsEnemies() && attack.TargetsAllies())
@@ -350,7 +350,7 @@ namespace Monster_Commander
                     double areaDamage = totalDamage * areaMultiplier;
                     double areaEffect = totalEffect * areaMultiplier;
                     double areaDispel = dispel * areaMultiplier;
-                    double bonus = areaDispel - (double)attack.soul_cost * this.soul_values[mon] * this.rate_soul + (double)attack.soul_gain * this.soul_values[mon] * this.rate_soul;
+                    double bonus = areaDispel - attack.soul_cost * this.soul_values[mon] * this.rate_soul + attack.soul_gain * this.soul_values[mon] * this.rate_soul;
                     double autoRating = auto;
                     if (attack.EndAttack)
                         autoRating = 0.0;
@@ -369,7 +369,7 @@ namespace Monster_Commander
                             this.mons[mon].Add(new AiDnaMonster(autoRating, allyMobile, allySlow, allyRoot, -areaEffect + bonus, -areaDamage, attack.EndAttack, 1.0));
                     }
                     if (attack.movement)
-                        this.mons[mon].Add(new AiDnaMonster(auto, mobile - (double)attack.area, slow - (double)attack.area, root - (double)attack.area, this.rate_movement, 0.0, false, 1.0));
+                        this.mons[mon].Add(new AiDnaMonster(auto, mobile - attack.area, slow - attack.area, root - attack.area, this.rate_movement, 0.0, false, 1.0));
                 }
             }
         }
