@@ -213,7 +213,7 @@ namespace Monster_Commander
             screen_width = mode.Width;
             screen_height = mode.Height;
 
-            // Default fullscreen window and scale
+            // Default window and scale
             ToggleFullscreen(false);
 
             // Create dictionary of Terrain objects, which have a type that applies some effects and a tile that
@@ -1578,7 +1578,7 @@ namespace Monster_Commander
                 Window.IsBorderless = false;
                 Window.Position = Point.Zero;
 
-                graphics.IsFullScreen = true;
+                graphics.IsFullScreen = false;
                 graphics.PreferredBackBufferWidth = scaled_window_width;
                 graphics.PreferredBackBufferHeight = scaled_window_height;
 

@@ -172,6 +172,8 @@ namespace Monster_Commander
             this.active = false;
             this.background.Delete();
             this.portrait.Delete();
+            this.player_text.Delete();
+            this.turn_text.Delete();
             Game1.Instance.stage.start_turn();
         }
     }

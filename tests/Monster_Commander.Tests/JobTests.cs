@@ -165,6 +165,8 @@ namespace Monster_Commander.Tests
             WaitForHuman(stage, human);
             Assert.False(game.Do(() => computer.first_turn));
             Assert.True(game.Do(() => before.Any(b => b.Key.status.tile != b.Value)));
+            // The turn banners' texts leave with their banners
+            game.WaitFor(() => !MenuTests.Field<List<Sprite>>(game, "drawn_sprites").OfType<TextSprite>().Any(t => t.Text == "Turn"), 10);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Microsoft.Xna.Framework;
 using Xunit;
 
 namespace Monster_Commander.Tests
@@ -34,6 +35,8 @@ namespace Monster_Commander.Tests
             Assert.Equal(new[] { "single_demo", "multi_demo", "single_random", "multi_random", "spectator_random",
                                  "single_advanced", "multi_advanced", "spectator_advanced" }, ids);
             Assert.Equal(2, game.Scale);
+            // The game starts in a window of its own doubled size
+            Assert.Equal(new Point(960, 540), game.Do(() => game.Window.ClientBounds.Size));
         }
     }
 }
